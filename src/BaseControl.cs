@@ -27,7 +27,8 @@ namespace CALLANIX
         #region Private Methods (1) 
 
         private void SetColorSchemeFromSettings() {
-
+            BackColor = ClientSettingsManager.CurrentColorScheme.ControlBackground;
+            ForeColor = ClientSettingsManager.CurrentColorScheme.ControlForeground;
         }
 
 

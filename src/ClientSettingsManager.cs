@@ -105,12 +105,9 @@ namespace CALLANIX
         }
         public static void SetDefaultDarkScheme()
         {
-            // Type is set to DEFAULT_LIGHT here even though this builds the dark scheme. Code that
-            // switches on Type will therefore see this scheme as the light one, while IsDarkMode
-            // is true.
             CurrentColorScheme = new ColorScheme()
             {
-                Type = ColorSchemeType.DEFAULT_LIGHT,
+                Type = ColorSchemeType.DEFAULT_DARK,
 
                 PriceUp = Color.FromArgb(0, 197, 49),
                 PriceDown = Color.FromArgb(255, 95, 95),

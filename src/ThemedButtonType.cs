@@ -1,0 +1,10 @@
+namespace CALLANIX
+{
+    public enum ThemedButtonType
+    {
+        DEFAULT,
+        PRICE_UP,
+        PRICE_DOWN,
+        DANGER
+    }
+}

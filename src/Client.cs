@@ -2,21 +2,46 @@ namespace CALLANIX
 {
     using System;
     using System.Drawing;
+    using System.Linq;
+    using System.ServiceModel;
     using System.Windows.Forms;
+    using CALLANIX.Common;
 
     /// <summary>
     /// The main window: an MDI container for the client's windows.
     /// </summary>
     public class Client : BaseForm
     {
+        public enum UIState
+        {
+            INACTIVE,
+            ACTIVE
+        }
+
+        public UIState CurrentUIState = UIState.INACTIVE;
+
+        private readonly string TraderId;
+        private readonly Func<IClientServiceCallback, IClientService> OpenChannel;
+
         private MenuStrip mainMenu;
+        private ToolStripMenuItem windowsMenu;
         private ToolStripMenuItem colorSchemeMenu;
         private StatusStrip statusStrip;
         private ToolStripStatusLabel statusLabel;
 
-        public Client()
+        /// <summary>
+        /// openChannel opens the channel to the game server, handed the client's callback.
+        /// </summary>
+        public Client(string traderId, Func<IClientServiceCallback, IClientService> openChannel)
         {
+            TraderId = traderId;
+            OpenChannel = openChannel;
+
             InitializeComponent();
+
+            windowsMenu.DropDownItems.Add("Case Files", null, (sender, e) => ShowWindow(() => new CaseFiles(new CALLANIXFormState(WindowType.DefaultWindow))));
+            windowsMenu.DropDownItems.Add("Help Files", null, (sender, e) => ShowWindow(() => new HelpFiles(new CALLANIXFormState(WindowType.DefaultWindow))));
+            windowsMenu.Enabled = false;
 
             AddColorSchemeItem("Default", ColorSchemeType.DEFAULT_LIGHT);
             AddColorSchemeItem("High Contrast", ColorSchemeType.HIGH_CONTRAST_LIGHT);
@@ -25,6 +50,39 @@ namespace CALLANIX
 
             ApplyMenuColorScheme();
             AddClientSettingsUpdateHandler(ApplyMenuColorScheme);
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+
+            try
+            {
+                ServiceManager.Connect(OpenChannel);
+                LoginMessage login = ServiceManager.Execute(p => p.Login(TraderId));
+                Game.State = new GameState(login);
+            }
+            catch (FaultException ex)
+            {
+                DialogHelper.ShowError(ex.Message, "Login Failed");
+                return;
+            }
+
+            Text = $"CALLANIX - {Game.State.Trader.TraderID} - {Game.State.General.SimulationName}";
+            Game.RaiseReset();
+            CurrentUIState = UIState.ACTIVE;
+            windowsMenu.Enabled = true;
+        }
+
+        /// <summary>
+        /// Brings the open window of that type to the front, or opens a new one.
+        /// </summary>
+        private void ShowWindow<T>(Func<T> create) where T : Form
+        {
+            Form window = MdiChildren.OfType<T>().FirstOrDefault() ?? create();
+            window.MdiParent = this;
+            window.Show();
+            window.Activate();
         }
 
         private void AddColorSchemeItem(string text, ColorSchemeType type)
@@ -65,12 +123,14 @@ namespace CALLANIX
         private void InitializeComponent()
         {
             mainMenu = new MenuStrip();
+            windowsMenu = new ToolStripMenuItem("Windows");
             colorSchemeMenu = new ToolStripMenuItem("Color Scheme");
             statusStrip = new StatusStrip();
             statusLabel = new ToolStripStatusLabel();
 
             SuspendLayout();
 
+            mainMenu.Items.Add(windowsMenu);
             mainMenu.Items.Add(colorSchemeMenu);
             statusStrip.Items.Add(statusLabel);
 

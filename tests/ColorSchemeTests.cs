@@ -15,7 +15,7 @@ namespace CALLANIX.Tests
         {
             try
             {
-                using (var client = new Client())
+                using (var client = new Client("TRADER1", null))
                 {
                     var label = new ThemedLabel();
                     client.Controls.Add(label);

@@ -1,0 +1,26 @@
+namespace CALLANIX
+{
+    using System;
+
+    /// <summary>
+    /// The case as this client sees it, and the events that tell of its changes.
+    /// </summary>
+    static class Game
+    {
+        public static GameState State;
+
+        public static event Action Reset = delegate { };
+        public static event Action VariablesUpdated = delegate { };
+        public static event Action<string> AdHocCaseFileAdded = delegate { };
+
+        public static void RaiseReset()
+        {
+            Reset();
+        }
+
+        public static void RaiseAdHocCaseFileAdded(string name)
+        {
+            AdHocCaseFileAdded(name);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace CALLANIX
+{
+    public enum ClientType
+    {
+        Trader,
+        Assessor
+    }
+}

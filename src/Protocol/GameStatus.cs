@@ -1,0 +1,9 @@
+namespace CALLANIX
+{
+    public enum GameStatus
+    {
+        None,
+        RUN,
+        STOPPED
+    }
+}

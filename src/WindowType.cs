@@ -1,0 +1,7 @@
+namespace CALLANIX
+{
+    public enum WindowType
+    {
+        DefaultWindow
+    }
+}

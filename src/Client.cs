@@ -3,9 +3,13 @@ namespace CALLANIX
     using System;
     using System.Drawing;
     using System.Linq;
+    using System.Reflection;
+    using System.Runtime.ExceptionServices;
+    using System.Security.Principal;
     using System.ServiceModel;
     using System.Windows.Forms;
     using CALLANIX.Common;
+    using CALLANIX.Managers;
 
     /// <summary>
     /// The main window: an MDI container for the client's windows.
@@ -56,10 +60,11 @@ namespace CALLANIX
         {
             base.OnLoad(e);
 
+            LoginMessage login;
             try
             {
                 ServiceManager.Connect(OpenChannel);
-                LoginMessage login = ServiceManager.Execute(p => p.Login(TraderId));
+                login = ServiceManager.Execute(p => p.Login(TraderId));
                 Game.State = new GameState(login);
             }
             catch (FaultException ex)
@@ -69,9 +74,63 @@ namespace CALLANIX
             }
 
             Text = $"CALLANIX - {Game.State.Trader.TraderID} - {Game.State.General.SimulationName}";
+            foreach (TenderMessage tender in login.Tenders)
+            {
+                TenderManager.AddTender(tender.ID, tender.ExpireTick, tender.Ticker, tender.Caption, tender.Price, tender.Volume);
+            }
+
+            RateLimitManager.Initialize();
+            RestServer.StateChanged += (listening, ispublic) => ThreadHelper.BeginInvokeIfRequired(this, ShowRestServerState);
+            try
+            {
+                RestServer.Initialize();
+            }
+            catch (Exception)
+            {
+                // RestServer.LastError holds the reason, shown in the status bar.
+                ShowRestServerState();
+            }
+
             Game.RaiseReset();
             CurrentUIState = UIState.ACTIVE;
             windowsMenu.Enabled = true;
+        }
+
+        private void ShowRestServerState()
+        {
+            statusLabel.Text = RestServer.IsListening
+                ? $"REST API on port {RestServer.Instance.Port}{(RestServer.Instance.IsPublic ? " (public)" : "")}, API key {Properties.Settings.Default.APIKey}"
+                : $"REST API not running: {RestServer.LastError}";
+        }
+
+        /// <summary>
+        /// Runs method on the UI thread. What it throws reaches the caller as itself, as under
+        /// .NET, where Mono would wrap it in a TargetInvocationException.
+        /// </summary>
+        public new object Invoke(Delegate method, params object[] args)
+        {
+            try
+            {
+                return base.Invoke(method, args);
+            }
+            catch (TargetInvocationException e)
+            {
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                throw;
+            }
+        }
+
+        public static bool IsAdministrator()
+        {
+            return new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator);
+        }
+
+        /// <summary>
+        /// Makes the window with handle child an MDI child of the one with handle parent.
+        /// </summary>
+        public static void SetParent(int child, int parent)
+        {
+            ((Form)Control.FromHandle((IntPtr)child)).MdiParent = (Form)Control.FromHandle((IntPtr)parent);
         }
 
         /// <summary>

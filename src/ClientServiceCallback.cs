@@ -24,5 +24,36 @@ namespace CALLANIX
                 Game.RaiseAdHocCaseFileAdded(name);
             });
         }
+
+        public void UpdateOrders(OrderMessage[] orders)
+        {
+            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => Game.State.UpdateOrders(orders));
+        }
+
+        public void AddPrints(PrintMessage[] prints)
+        {
+            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => Game.State.AddPrints(prints));
+        }
+
+        public void UpdatePortfolio(PositionMessage[] positions, LimitMessage[] limits, decimal nlv)
+        {
+            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => Game.State.UpdatePortfolio(positions, limits, nlv));
+        }
+
+        public void AddNews(NewsMessage news)
+        {
+            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => Game.State.AddNews(news));
+        }
+
+        public void AddTender(TenderMessage tender)
+        {
+            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () =>
+                TenderManager.AddTender(tender.ID, tender.ExpireTick, tender.Ticker, tender.Caption, tender.Price, tender.Volume));
+        }
+
+        public void CloseTender(int id)
+        {
+            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => TenderManager.CloseTender(id));
+        }
     }
 }

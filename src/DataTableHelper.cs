@@ -14,5 +14,13 @@ namespace CALLANIX
             table.Merge(source);
             table.EndLoadData();
         }
+
+        /// <summary>
+        /// Escapes a value for a quoted string in a DataView filter.
+        /// </summary>
+        public static string DataTableStringEscape(this string value)
+        {
+            return value.Replace("'", "''");
+        }
     }
 }

@@ -1,4 +1,6 @@
 // Part of the game-server stand-in (see GameServer.cs): one client's channel.
+using System;
+using System.Linq;
 using System.ServiceModel;
 using CALLANIX.Common;
 
@@ -31,6 +33,56 @@ namespace Stubs
         {
             LoggedIn();
             return Server.GetAdHocCaseFile(index);
+        }
+
+        public OrderMessage AddOrder2(string ticker, decimal volume, OrderType type, decimal price)
+        {
+            LoggedIn();
+            return Server.AddOrder(this, ticker, volume, type, price);
+        }
+
+        public int[] CancelOrder2(Tuple<string, int[]>[] tickerids)
+        {
+            LoggedIn();
+            tickerids = tickerids ?? new Tuple<string, int[]>[0];
+            return Server.CancelOrders(this, o => tickerids.Any(t => t.Item1 == o.Ticker && t.Item2 != null && t.Item2.Contains(o.ID)));
+        }
+
+        public int[] CancelAllLimitOrders2()
+        {
+            LoggedIn();
+            return Server.CancelOrders(this, o => o.Type == OrderType.LIMIT);
+        }
+
+        public void BidOnTender(int id, bool isaccept, decimal bid)
+        {
+            LoggedIn();
+            Server.BidOnTender(this, id, isaccept, bid);
+        }
+
+        // The case file has no assets yet, so every asset and lease is unknown.
+        public AssetUpdateMessage LeaseAsset2(string ticker)
+        {
+            LoggedIn();
+            throw new FaultException($"Unknown asset {ticker}.");
+        }
+
+        public AssetUpdateMessage UseAsset2(string ticker, TickerWeight[] from)
+        {
+            LoggedIn();
+            throw new FaultException($"Unknown asset {ticker}.");
+        }
+
+        public AssetUpdateMessage UseLeasedAsset2(int id, TickerWeight[] from)
+        {
+            LoggedIn();
+            throw new FaultException($"Unknown lease ID {id}.");
+        }
+
+        public void UnleaseAsset(int id)
+        {
+            LoggedIn();
+            throw new FaultException($"Unknown lease ID {id}.");
         }
 
         void LoggedIn()

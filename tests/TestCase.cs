@@ -1,7 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using System.Windows.Forms;
+using Newtonsoft.Json.Linq;
 using Stubs;
 
 namespace CALLANIX.Tests
@@ -26,7 +28,9 @@ namespace CALLANIX.Tests
 
         public void Dispose()
         {
-            WaitFor(() => Server.Status != CALLANIX.GameStatus.RUN);
+            WaitFor(() => Server.Status != CALLANIX.GameStatus.RUN, 10);
+            // The last pushes are applied to this case's state, not the next one's.
+            Application.DoEvents();
             Client.Close();
         }
 
@@ -44,11 +48,11 @@ namespace CALLANIX.Tests
         }
 
         /// <summary>
-        /// Pumps the UI thread's messages until done holds, for at most five seconds.
+        /// Pumps the UI thread's messages until done holds, for at most seconds.
         /// </summary>
-        public static bool WaitFor(Func<bool> done)
+        public static bool WaitFor(Func<bool> done, int seconds = 5)
         {
-            DateTime until = DateTime.Now.AddSeconds(5);
+            DateTime until = DateTime.Now.AddSeconds(seconds);
             while (!done() && DateTime.Now < until)
             {
                 Application.DoEvents();
@@ -67,6 +71,23 @@ namespace CALLANIX.Tests
         {
             MenuItem("Windows", item).PerformClick();
             return Client.MdiChildren.OfType<T>().Single();
+        }
+
+        static readonly HttpClient Http = new HttpClient();
+
+        /// <summary>
+        /// Calls the client's REST API with its API key (or key), pumping the UI thread, which
+        /// runs the route, until the answer comes.
+        /// </summary>
+        public static (int Status, JToken Body, HttpResponseMessage Response) Call(string method, string path, string key = null)
+        {
+            var request = new HttpRequestMessage(new HttpMethod(method), "http://127.0.0.1:" + Properties.Settings.Default.APIPort + "/v1/" + path);
+            if (method != "GET")
+                request.Content = new StringContent("");
+            request.Headers.Add("X-API-Key", key ?? Properties.Settings.Default.APIKey);
+            var answer = Http.SendAsync(request);
+            WaitFor(() => answer.IsCompleted);
+            return ((int)answer.Result.StatusCode, JToken.Parse(answer.Result.Content.ReadAsStringAsync().Result), answer.Result);
         }
 
         public static string[] Texts(Control parent)

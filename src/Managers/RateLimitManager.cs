@@ -242,7 +242,7 @@ namespace CALLANIX.Managers
                     {
                         RemoveAll();
                     }
-                    else if (Game.State.Current.Status == GameStatus.Live)
+                    else if (Game.State.Current.Status == GameStatus.RUN)
                     {
                         // This wakes the processor so orders queued while the session was not live
                         // start sending.
@@ -395,8 +395,8 @@ namespace CALLANIX.Managers
                     int oldestid = int.MaxValue;
                     string who = null;
                     // Outside a live session nothing is picked. The event is reset and the thread
-                    // waits until the status handler sets it on Live.
-                    if (Game.State.Current.Status == GameStatus.Live)
+                    // waits until the status handler sets it on RUN.
+                    if (Game.State.Current.Status == GameStatus.RUN)
                     {
                         foreach (var pair in NamedQueues)
                         {

@@ -8,5 +8,11 @@ namespace CALLANIX.Common
         public string SimulationName;
         public int TicksPerPeriod;
         public int Periods;
+        public bool IsAPIEnabled;
+        /// <summary>
+        /// API orders a second over all securities; zero or less disables API orders.
+        /// </summary>
+        public int APIOrdersPerSecond;
+        public bool IsEnforceTradingLimits;
     }
 }

@@ -1,5 +1,6 @@
 namespace CALLANIX.Common
 {
+    using System;
     using System.ServiceModel;
 
     /// <summary>
@@ -19,5 +20,37 @@ namespace CALLANIX.Common
 
         [OperationContract]
         byte[] GetAdHocCaseFile(int index);
+
+        /// <summary>
+        /// volume is signed: above zero buys, below zero sells. A market order fills at the
+        /// book's best prices and drops what is left; a limit order rests at price.
+        /// </summary>
+        [OperationContract]
+        OrderMessage AddOrder2(string ticker, decimal volume, OrderType type, decimal price);
+
+        /// <summary>
+        /// Cancels the caller's open orders among the ids given per ticker; answers the ids
+        /// cancelled.
+        /// </summary>
+        [OperationContract]
+        int[] CancelOrder2(Tuple<string, int[]>[] tickerids);
+
+        [OperationContract]
+        int[] CancelAllLimitOrders2();
+
+        [OperationContract]
+        void BidOnTender(int id, bool isaccept, decimal bid);
+
+        [OperationContract]
+        AssetUpdateMessage LeaseAsset2(string ticker);
+
+        [OperationContract]
+        AssetUpdateMessage UseAsset2(string ticker, TickerWeight[] from);
+
+        [OperationContract]
+        AssetUpdateMessage UseLeasedAsset2(int id, TickerWeight[] from);
+
+        [OperationContract]
+        void UnleaseAsset(int id);
     }
 }

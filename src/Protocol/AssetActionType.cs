@@ -1,0 +1,10 @@
+namespace CALLANIX.Common
+{
+    public enum AssetActionType
+    {
+        LEASE,
+        USE,
+        UNLEASE,
+        CONVERSION_FINISHED
+    }
+}

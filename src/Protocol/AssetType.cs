@@ -1,0 +1,11 @@
+namespace CALLANIX.Common
+{
+    public enum AssetType
+    {
+        ETF,
+        CONVERTER,
+        CONTAINER,
+        PIPELINE,
+        TRANSPORT
+    }
+}

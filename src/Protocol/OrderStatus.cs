@@ -1,0 +1,9 @@
+namespace CALLANIX.Common
+{
+    public enum OrderStatus
+    {
+        OPEN,
+        TRANSACTED,
+        CANCELLED
+    }
+}

@@ -1,0 +1,8 @@
+namespace CALLANIX.Common
+{
+    public enum OrderType
+    {
+        MARKET,
+        LIMIT
+    }
+}

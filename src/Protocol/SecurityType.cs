@@ -1,0 +1,11 @@
+namespace CALLANIX.Common
+{
+    public enum SecurityType
+    {
+        STOCK,
+        INDEX,
+        BOND,
+        FUTURE,
+        CURRENCY
+    }
+}

@@ -24,5 +24,16 @@ namespace CALLANIX
                 Game.Reset -= handler;
             };
         }
+
+        protected void AddAssessorUpdateHandler(Action action)
+        {
+            Action handler = () => ThreadHelper.BeginInvokeIfRequired(this, action);
+            Game.AssessorUpdated += handler;
+
+            this.FormClosed += (sender, e) =>
+            {
+                Game.AssessorUpdated -= handler;
+            };
+        }
     }
 }

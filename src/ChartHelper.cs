@@ -1,5 +1,6 @@
 namespace CALLANIX
 {
+    using System;
     using System.Drawing;
     using System.Linq;
     using System.Windows.Forms.DataVisualization.Charting;
@@ -64,6 +65,43 @@ namespace CALLANIX
             area.AxisX.ScaleView.Zoomable = zoomable;
             area.AxisX.ScrollBar.Enabled = zoomable;
             return area;
+        }
+
+        /// <summary>
+        /// The look every chart of the client shares; showlegends shows or hides its legends.
+        /// </summary>
+        public static void Format(this Chart chart, bool showlegends)
+        {
+            chart.Font = new Font("Tahoma", 8.25F);
+            foreach (Legend legend in chart.Legends)
+            {
+                legend.Enabled = showlegends;
+            }
+        }
+
+        /// <summary>
+        /// Labels the X axis of a chart of the whole case (one point per tick): with showticks a
+        /// label every tenth of a period, with showperiods one per period across its ticks.
+        /// </summary>
+        public static void AddTickLabels(this ChartArea area, int ticksPerPeriod, int periods, bool showticks, bool showperiods)
+        {
+            area.AxisX.CustomLabels.Clear();
+            int step = Math.Max(1, ticksPerPeriod / 10);
+            for (int period = 0; period < periods; period++)
+            {
+                int start = period * ticksPerPeriod;
+                if (showperiods)
+                {
+                    area.AxisX.CustomLabels.Add(start, start + ticksPerPeriod, "Period " + (period + 1));
+                }
+                if (showticks)
+                {
+                    for (int tick = step; tick <= ticksPerPeriod; tick += step)
+                    {
+                        area.AxisX.CustomLabels.Add(start + tick - step / 2.0, start + tick + step / 2.0, tick.ToString());
+                    }
+                }
+            }
         }
 
         public static Series AddSeries(this Chart chart, string seriesname, string chartarea, SeriesChartType seriestype)

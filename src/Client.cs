@@ -4,6 +4,7 @@ namespace CALLANIX
     using System.Drawing;
     using System.Linq;
     using System.Reflection;
+    using System.Runtime.CompilerServices;
     using System.Runtime.ExceptionServices;
     using System.Security.Principal;
     using System.ServiceModel;
@@ -32,6 +33,8 @@ namespace CALLANIX
         private ToolStripMenuItem colorSchemeMenu;
         private StatusStrip statusStrip;
         private ToolStripStatusLabel statusLabel;
+        private ToolStripStatusLabel toastLabel;
+        private Timer toastTimer;
 
         /// <summary>
         /// openChannel opens the channel to the game server, handed the client's callback.
@@ -45,6 +48,7 @@ namespace CALLANIX
 
             windowsMenu.DropDownItems.Add("Case Files", null, (sender, e) => ShowWindow(() => new CaseFiles(new CALLANIXFormState(WindowType.DefaultWindow))));
             windowsMenu.DropDownItems.Add("Help Files", null, (sender, e) => ShowWindow(() => new HelpFiles(new CALLANIXFormState(WindowType.DefaultWindow))));
+            windowsMenu.DropDownItems.Add("Traders && Positions Monitor", null, (sender, e) => ShowWindow(() => new MonitorTradersAndPositions(new CALLANIXFormState(MonitorTradersAndPositions.CALLANIXWindowType))));
             windowsMenu.Enabled = false;
 
             AddColorSchemeItem("Default", ColorSchemeType.DEFAULT_LIGHT);
@@ -78,6 +82,9 @@ namespace CALLANIX
             {
                 TenderManager.AddTender(tender.ID, tender.ExpireTick, tender.Ticker, tender.Caption, tender.Price, tender.Volume);
             }
+            // VoiceManager's static constructor follows the connected traders and the reset.
+            RuntimeHelpers.RunClassConstructor(typeof(VoiceManager).TypeHandle);
+            ConnectedTradersManager.Reset(login.ConnectedTraders);
 
             RateLimitManager.Initialize();
             RestServer.StateChanged += (listening, ispublic) => ThreadHelper.BeginInvokeIfRequired(this, ShowRestServerState);
@@ -94,6 +101,21 @@ namespace CALLANIX
             Game.RaiseReset();
             CurrentUIState = UIState.ACTIVE;
             windowsMenu.Enabled = true;
+        }
+
+        /// <summary>
+        /// Shows an error in the status bar until it is clicked, or for ten seconds unless
+        /// persistent.
+        /// </summary>
+        public void ShowToastError(string title, string message, bool persistent)
+        {
+            toastLabel.Text = $"{title}: {message}";
+            toastLabel.ForeColor = ClientSettingsManager.CurrentColorScheme.HighlightDangerForeground;
+            toastLabel.BackColor = ClientSettingsManager.CurrentColorScheme.HighlightDangerBackground;
+            toastLabel.Visible = true;
+            toastTimer.Stop();
+            if (!persistent)
+                toastTimer.Start();
         }
 
         private void ShowRestServerState()
@@ -186,12 +208,17 @@ namespace CALLANIX
             colorSchemeMenu = new ToolStripMenuItem("Color Scheme");
             statusStrip = new StatusStrip();
             statusLabel = new ToolStripStatusLabel();
+            toastLabel = new ToolStripStatusLabel { Visible = false };
+            toastTimer = new Timer { Interval = 10000 };
+            toastLabel.Click += (sender, e) => toastLabel.Visible = false;
+            toastTimer.Tick += (sender, e) => { toastTimer.Stop(); toastLabel.Visible = false; };
 
             SuspendLayout();
 
             mainMenu.Items.Add(windowsMenu);
             mainMenu.Items.Add(colorSchemeMenu);
             statusStrip.Items.Add(statusLabel);
+            statusStrip.Items.Add(toastLabel);
 
             IsMdiContainer = true;
             MainMenuStrip = mainMenu;

@@ -1,6 +1,7 @@
 namespace CALLANIX
 {
     using CALLANIX.Common;
+    using CALLANIX.Protocol;
 
     /// <summary>
     /// Applies what the server pushes, on the UI thread.
@@ -54,6 +55,40 @@ namespace CALLANIX
         public void CloseTender(int id)
         {
             ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => TenderManager.CloseTender(id));
+        }
+    
+        public void UpdateAssets(AssetMessage[] assets, AssetUpdateMessage[] leases, int[] unleased, AssetLogMessage[] log)
+        {
+            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => Game.State.UpdateAssets(assets, leases, unleased, log));
+        }
+
+        public void UpdateAssessor(AssessorTrader[] traders, AssessorTraderGroup[] groups)
+        {
+            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () =>
+            {
+                Game.State.UpdateAssessor(traders, groups);
+                Game.RaiseAssessorUpdated();
+            });
+        }
+
+        public void UpdateConnectedTraders(string[] traderIds)
+        {
+            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => ConnectedTradersManager.Update(traderIds));
+        }
+
+        public void UpdateVoiceChatState(VoiceChatState state)
+        {
+            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => VoiceManager.UpdateState(state));
+        }
+
+        public void UpdateAssessorVoiceChatState(AssessorVoiceChatState state)
+        {
+            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => VoiceManager.UpdateAssessorState(state));
+        }
+
+        public void CallRequestRejected(string traderId)
+        {
+            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => VoiceManager.CallRequestRejected(traderId));
         }
     }
 }

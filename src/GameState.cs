@@ -6,6 +6,7 @@ namespace CALLANIX
     using System.Linq;
     using System.Windows.Forms;
     using CALLANIX.Common;
+    using CALLANIX.Protocol;
 
     /// <summary>
     /// The case as this client sees it: built from the login answer and kept up by the server's
@@ -24,6 +25,12 @@ namespace CALLANIX
         public Dictionary<string, Security> Securities = new Dictionary<string, Security>();
         public Dictionary<string, RiskType> RiskTypes;
         public decimal NLV;
+        public List<PNLExpression> PNLExpressions;
+        /// <summary>
+        /// For assessors: every trader of the case and every trader group, from the last push.
+        /// </summary>
+        public List<AssessorTrader> AssessorTraders;
+        public Dictionary<string, AssessorTraderGroup> AssessorTraderGroups = new Dictionary<string, AssessorTraderGroup>();
 
         /// <summary>
         /// Every trader's open orders.
@@ -79,6 +86,8 @@ namespace CALLANIX
             {
                 AddNews(news);
             }
+            UpdateAssets(login.Assets, login.Leases, new int[0], login.AssetLog);
+            PNLExpressions = login.PNLExpressions;
         }
 
         public bool HasCaseFiles
@@ -179,6 +188,33 @@ namespace CALLANIX
                 Upsert(TradingLimitTable, limit.Name, ("Name", limit.Name), ("Gross", limit.Gross), ("Net", limit.Net));
             }
             NLV = nlv;
+        }
+
+        public void UpdateAssets(IEnumerable<AssetMessage> assets, IEnumerable<AssetUpdateMessage> leases, IEnumerable<int> unleased, IEnumerable<AssetLogMessage> log)
+        {
+            foreach (AssetMessage asset in assets)
+            {
+                Upsert(AssetInfoTable, asset.Ticker, ("Ticker", asset.Ticker), ("Type", asset.Type), ("Description", asset.Description), ("TotalQuantity", asset.TotalQuantity), ("LeaseCount", asset.LeaseCount), ("LeasePrice", asset.LeasePrice), ("ConvertFrom", asset.ConvertFrom), ("ConvertTo", asset.ConvertTo), ("Containment", asset.Containment), ("TicksPerConversion", asset.TicksPerConversion), ("TicksPerLease", asset.TicksPerLease), ("StartPeriod", asset.StartPeriod), ("StopPeriod", asset.StopPeriod), ("IsHiddenAndExcluded", asset.IsHiddenAndExcluded));
+            }
+            foreach (AssetUpdateMessage lease in leases)
+            {
+                Upsert(AssetTable, lease.ID, ("ID", lease.ID), ("Ticker", lease.Ticker), ("StartLeasePeriod", lease.StartLeasePeriod), ("StartLeaseTick", lease.StartLeaseTick), ("NextLeasePeriod", lease.NextLeasePeriod), ("NextLeaseTick", lease.NextLeaseTick), ("ConvertFrom", lease.ConvertFrom), ("ConvertTo", lease.ConvertTo), ("ConvertFinishPeriod", lease.ConvertFinishPeriod), ("ConvertFinishTick", lease.ConvertFinishTick), ("ContainmentUsage", lease.ContainmentUsage));
+            }
+            foreach (int id in unleased)
+            {
+                AssetTable.Rows.Find(id)?.Delete();
+            }
+            AssetTable.AcceptChanges();
+            foreach (AssetLogMessage entry in log)
+            {
+                Upsert(AssetLogTable, entry.ID, ("ID", entry.ID), ("Period", entry.Period), ("Tick", entry.Tick), ("Ticker", entry.Ticker), ("Type", entry.Type), ("Price", entry.Price), ("ConvertFrom", entry.ConvertFrom), ("ConvertTo", entry.ConvertTo), ("ConvertFromPrice", entry.ConvertFromPrice), ("ConvertToPrice", entry.ConvertToPrice));
+            }
+        }
+
+        public void UpdateAssessor(AssessorTrader[] traders, AssessorTraderGroup[] groups)
+        {
+            AssessorTraders = traders.ToList();
+            AssessorTraderGroups = groups.ToDictionary(g => g.TraderGroupID);
         }
 
         public void AddNews(NewsMessage news)

@@ -5,7 +5,7 @@ using CALLANIX.Common;
 
 namespace Stubs
 {
-    public class CaseDefinition
+    public partial class CaseDefinition
     {
         public string Name;
         public int TicksPerPeriod;

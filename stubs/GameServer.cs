@@ -13,7 +13,7 @@ using Newtonsoft.Json;
 
 namespace Stubs
 {
-    public class GameServer
+    public partial class GameServer
     {
         public readonly CaseDefinition Case;
         readonly string CaseFolder;
@@ -98,7 +98,7 @@ namespace Stubs
                 }
 
                 PositionMessage[] positions = PositionsOf(traderId);
-                return new LoginMessage
+                LoginMessage login = new LoginMessage
                 {
                     General = new GeneralMessage
                     {
@@ -122,8 +122,21 @@ namespace Stubs
                     News = Case.News.Where(n => Reached(n.Period, n.Tick)).ToList(),
                     Tenders = trader.ClientType == ClientType.Trader ? LiveTenders(traderId).ToList<TenderMessage>() : new List<TenderMessage>()
                 };
+                OnLoginAssets(session, login);
+                OnLoginAssessor(session, login);
+                OnLoginVoice(session, login);
+                return login;
             }
         }
+
+        // Each part of the server (GameServer.Assets.cs, .Assessor.cs, .Voice.cs) fills in its
+        // share of a login and of each tick, under SyncRoot.
+        partial void OnLoginAssets(GameServerSession session, LoginMessage login);
+        partial void OnLoginAssessor(GameServerSession session, LoginMessage login);
+        partial void OnLoginVoice(GameServerSession session, LoginMessage login);
+        partial void OnTickAssets();
+        partial void OnTickAssessor();
+        partial void OnTickVoice();
 
         bool Reached(int period, int tick)
         {
@@ -206,6 +219,9 @@ namespace Stubs
                 }
                 // Last prices may have moved.
                 PushPortfolio(TraderSessions().Select(s => s.Trader.TraderID));
+                OnTickAssets();
+                OnTickAssessor();
+                OnTickVoice();
             }
         }
 

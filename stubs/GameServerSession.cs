@@ -6,7 +6,7 @@ using CALLANIX.Common;
 
 namespace Stubs
 {
-    public class GameServerSession : IClientService
+    public partial class GameServerSession : IClientService
     {
         readonly GameServer Server;
         public readonly IClientServiceCallback Callback;
@@ -60,32 +60,7 @@ namespace Stubs
             Server.BidOnTender(this, id, isaccept, bid);
         }
 
-        // The case file has no assets yet, so every asset and lease is unknown.
-        public AssetUpdateMessage LeaseAsset2(string ticker)
-        {
-            LoggedIn();
-            throw new FaultException($"Unknown asset {ticker}.");
-        }
-
-        public AssetUpdateMessage UseAsset2(string ticker, TickerWeight[] from)
-        {
-            LoggedIn();
-            throw new FaultException($"Unknown asset {ticker}.");
-        }
-
-        public AssetUpdateMessage UseLeasedAsset2(int id, TickerWeight[] from)
-        {
-            LoggedIn();
-            throw new FaultException($"Unknown lease ID {id}.");
-        }
-
-        public void UnleaseAsset(int id)
-        {
-            LoggedIn();
-            throw new FaultException($"Unknown lease ID {id}.");
-        }
-
-        void LoggedIn()
+        internal void LoggedIn()
         {
             if (Trader == null)
                 throw new FaultException("Not logged in.");

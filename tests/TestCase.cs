@@ -17,6 +17,13 @@ namespace CALLANIX.Tests
         public readonly GameServer Server;
         public readonly Client Client;
 
+        static TestCase()
+        {
+            // Each client started keeps a pool thread for good (RateLimitManager's processor),
+            // and a test run starts many.
+            System.Threading.ThreadPool.SetMinThreads(100, 100);
+        }
+
         public TestCase(string caseFile, string traderId)
         {
             Server = new GameServer(caseFile);

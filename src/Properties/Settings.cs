@@ -14,6 +14,19 @@ namespace CALLANIX.Properties
             get { return defaultInstance; }
         }
 
+        /// <summary>
+        /// Sets every setting to its value before saving: Mono writes a setting still at its
+        /// default as an empty value, which loads back as "" in place of the default.
+        /// </summary>
+        public override void Save()
+        {
+            foreach (SettingsProperty property in Properties)
+            {
+                this[property.Name] = this[property.Name];
+            }
+            base.Save();
+        }
+
         [UserScopedSetting]
         [DefaultSettingValue("0")]
         public int ColorScheme

@@ -14,5 +14,6 @@ namespace CALLANIX.Common
         /// </summary>
         public int APIOrdersPerSecond;
         public bool IsEnforceTradingLimits;
+        public bool IsVoiceChatEnabled;
     }
 }

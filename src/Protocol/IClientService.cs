@@ -52,5 +52,33 @@ namespace CALLANIX.Common
 
         [OperationContract]
         void UnleaseAsset(int id);
+
+        [OperationContract]
+        void InitiateCallRequest(string callee);
+
+        [OperationContract]
+        void CancelCallRequest(string callee);
+
+        [OperationContract]
+        void AcceptCallRequest(string caller);
+
+        /// <summary>
+        /// Accepts the call; with holdExistingCallsAndRequests the caller joins, and the calls
+        /// and requests already there are held.
+        /// </summary>
+        [OperationContract]
+        void AcceptCallRequest2(string caller, bool holdExistingCallsAndRequests);
+
+        [OperationContract]
+        void RejectCallRequest(string caller);
+
+        [OperationContract]
+        void DisconnectCall();
+
+        /// <summary>
+        /// An assessor listens to traderid's calls, or stops listening.
+        /// </summary>
+        [OperationContract]
+        void SetEavesdropping(bool iseavesdropping, string traderid);
     }
 }

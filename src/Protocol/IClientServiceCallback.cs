@@ -1,6 +1,7 @@
 namespace CALLANIX.Common
 {
     using System.ServiceModel;
+    using CALLANIX.Protocol;
 
     /// <summary>
     /// What the game server pushes to a logged-in client.
@@ -37,5 +38,36 @@ namespace CALLANIX.Common
         /// </summary>
         [OperationContract(IsOneWay = true)]
         void CloseTender(int id);
+
+        /// <summary>
+        /// Assets whose lease count changed, leases made or changed, the ids of leases ended,
+        /// and new asset log entries.
+        /// </summary>
+        [OperationContract(IsOneWay = true)]
+        void UpdateAssets(AssetMessage[] assets, AssetUpdateMessage[] leases, int[] unleased, AssetLogMessage[] log);
+
+        /// <summary>
+        /// To assessors: every trader of the case and every trader group, as they stand.
+        /// </summary>
+        [OperationContract(IsOneWay = true)]
+        void UpdateAssessor(AssessorTrader[] traders, AssessorTraderGroup[] groups);
+
+        /// <summary>
+        /// The traders whose clients are connected now.
+        /// </summary>
+        [OperationContract(IsOneWay = true)]
+        void UpdateConnectedTraders(string[] traderIds);
+
+        [OperationContract(IsOneWay = true)]
+        void UpdateVoiceChatState(VoiceChatState state);
+
+        [OperationContract(IsOneWay = true)]
+        void UpdateAssessorVoiceChatState(AssessorVoiceChatState state);
+
+        /// <summary>
+        /// The callee rejected this trader's call request.
+        /// </summary>
+        [OperationContract(IsOneWay = true)]
+        void CallRequestRejected(string traderId);
     }
 }

@@ -1,6 +1,7 @@
 namespace CALLANIX.Common
 {
     using System.Collections.Generic;
+    using CALLANIX.Protocol;
 
     /// <summary>
     /// The case's state for one trader, as answered at login.
@@ -26,5 +27,13 @@ namespace CALLANIX.Common
         public decimal NLV;
         public List<NewsMessage> News = new List<NewsMessage>();
         public List<TenderMessage> Tenders = new List<TenderMessage>();
+        public List<AssetMessage> Assets = new List<AssetMessage>();
+        public List<AssetUpdateMessage> Leases = new List<AssetUpdateMessage>();
+        public List<AssetLogMessage> AssetLog = new List<AssetLogMessage>();
+        public List<PNLExpression> PNLExpressions = new List<PNLExpression>();
+        /// <summary>
+        /// The traders whose clients are connected.
+        /// </summary>
+        public List<string> ConnectedTraders = new List<string>();
     }
 }

@@ -1,0 +1,7 @@
+namespace CALLANIX
+{
+    public class AssessorActiveChatState
+    {
+        public string[] Participants;
+    }
+}

@@ -1,0 +1,8 @@
+namespace CALLANIX.Protocol
+{
+    public class PNLPoint
+    {
+        public double PNL;
+        public double SharpeRatio;
+    }
+}

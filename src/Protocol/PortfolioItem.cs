@@ -1,0 +1,8 @@
+namespace CALLANIX.Protocol
+{
+    public class PortfolioItem
+    {
+        public string Ticker;
+        public decimal Position;
+    }
+}

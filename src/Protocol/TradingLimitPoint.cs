@@ -1,0 +1,8 @@
+namespace CALLANIX.Protocol
+{
+    public class TradingLimitPoint
+    {
+        public double Gross;
+        public double Net;
+    }
+}

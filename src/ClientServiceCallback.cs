@@ -1,5 +1,6 @@
 namespace CALLANIX
 {
+    using System;
     using CALLANIX.Common;
     using CALLANIX.Protocol;
 
@@ -8,9 +9,18 @@ namespace CALLANIX
     /// </summary>
     class ClientServiceCallback : IClientServiceCallback
     {
+        /// <summary>
+        /// Queued even when pushed on the UI thread (during a request of the client's), so that
+        /// pushes apply in the order the server sent them.
+        /// </summary>
+        static void Apply(Action action)
+        {
+            ThreadHelper.MainThread.BeginInvoke(action);
+        }
+
         public void UpdateStatus(CurrentMessage current)
         {
-            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () =>
+            Apply(() =>
             {
                 Game.State.Current = current;
                 GameManager.RaiseStatusUpdated();
@@ -19,7 +29,7 @@ namespace CALLANIX
 
         public void AddAdHocCaseFile(string name)
         {
-            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () =>
+            Apply(() =>
             {
                 Game.State.AdHocCaseFiles.Add(name);
                 Game.RaiseAdHocCaseFileAdded(name);
@@ -28,43 +38,43 @@ namespace CALLANIX
 
         public void UpdateOrders(OrderMessage[] orders)
         {
-            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => Game.State.UpdateOrders(orders));
+            Apply(() => Game.State.UpdateOrders(orders));
         }
 
         public void AddPrints(PrintMessage[] prints)
         {
-            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => Game.State.AddPrints(prints));
+            Apply(() => Game.State.AddPrints(prints));
         }
 
         public void UpdatePortfolio(PositionMessage[] positions, LimitMessage[] limits, decimal nlv)
         {
-            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => Game.State.UpdatePortfolio(positions, limits, nlv));
+            Apply(() => Game.State.UpdatePortfolio(positions, limits, nlv));
         }
 
         public void AddNews(NewsMessage news)
         {
-            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => Game.State.AddNews(news));
+            Apply(() => Game.State.AddNews(news));
         }
 
         public void AddTender(TenderMessage tender)
         {
-            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () =>
+            Apply(() =>
                 TenderManager.AddTender(tender.ID, tender.ExpireTick, tender.Ticker, tender.Caption, tender.Price, tender.Volume));
         }
 
         public void CloseTender(int id)
         {
-            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => TenderManager.CloseTender(id));
+            Apply(() => TenderManager.CloseTender(id));
         }
     
         public void UpdateAssets(AssetMessage[] assets, AssetUpdateMessage[] leases, int[] unleased, AssetLogMessage[] log)
         {
-            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => Game.State.UpdateAssets(assets, leases, unleased, log));
+            Apply(() => Game.State.UpdateAssets(assets, leases, unleased, log));
         }
 
         public void UpdateAssessor(AssessorTrader[] traders, AssessorTraderGroup[] groups)
         {
-            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () =>
+            Apply(() =>
             {
                 Game.State.UpdateAssessor(traders, groups);
                 Game.RaiseAssessorUpdated();
@@ -73,22 +83,22 @@ namespace CALLANIX
 
         public void UpdateConnectedTraders(string[] traderIds)
         {
-            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => ConnectedTradersManager.Update(traderIds));
+            Apply(() => ConnectedTradersManager.Update(traderIds));
         }
 
         public void UpdateVoiceChatState(VoiceChatState state)
         {
-            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => VoiceManager.UpdateState(state));
+            Apply(() => VoiceManager.UpdateState(state));
         }
 
         public void UpdateAssessorVoiceChatState(AssessorVoiceChatState state)
         {
-            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => VoiceManager.UpdateAssessorState(state));
+            Apply(() => VoiceManager.UpdateAssessorState(state));
         }
 
         public void CallRequestRejected(string traderId)
         {
-            ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread, () => VoiceManager.CallRequestRejected(traderId));
+            Apply(() => VoiceManager.CallRequestRejected(traderId));
         }
     }
 }

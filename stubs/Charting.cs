@@ -255,13 +255,6 @@ namespace System.Windows.Forms.DataVisualization.Charting
         internal LegendCollection(Chart owner) : base(owner, "Legend")
         {
         }
-
-        public Legend Add(string name)
-        {
-            var legend = new Legend(name);
-            Add(legend);
-            return legend;
-        }
     }
 
     public class ChartArea : ChartNamedElement

@@ -189,5 +189,49 @@ namespace CALLANIX.Tests
                 Assert.Equal(200, TestCase.Call("GET", "case").Status);
             }
         }
+
+        [Fact]
+        public void AnAnswerThatCannotBeWrittenLeavesTheClientRunning()
+        {
+            // The client runs as a process of its own, since the test host outlives an exception
+            // on a pool thread. The port is freed for it.
+            Managers.RestServer.Instance?.Stop();
+            Managers.RestServer.Instance = null;
+            var client = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono", "CALLANIX.exe T1 \"" + TestCase.Write(Case) + "\"")
+            {
+                UseShellExecute = false,
+                WorkingDirectory = System.AppDomain.CurrentDomain.BaseDirectory
+            });
+            try
+            {
+                // A POST without a length: Mono's listener answers it (411) and closes the
+                // response before handing the request on.
+                string answer = null;
+                Assert.True(TestCase.WaitFor(() =>
+                {
+                    try
+                    {
+                        using (var socket = new System.Net.Sockets.TcpClient("127.0.0.1", Properties.Settings.Default.APIPort))
+                        {
+                            var request = System.Text.Encoding.ASCII.GetBytes("POST /v1/commands/cancel?all=1 HTTP/1.1\r\nHost: 127.0.0.1\r\n\r\n");
+                            socket.GetStream().Write(request, 0, request.Length);
+                            answer = new System.IO.StreamReader(socket.GetStream()).ReadLine();
+                            return true;
+                        }
+                    }
+                    catch (System.Net.Sockets.SocketException)
+                    {
+                        return false;
+                    }
+                }, 60));
+                Assert.Contains("411", answer);
+                Assert.False(client.WaitForExit(3000));
+            }
+            finally
+            {
+                if (!client.HasExited)
+                    client.Kill();
+            }
+        }
     }
 }

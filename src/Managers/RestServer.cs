@@ -333,7 +333,7 @@ namespace CALLANIX.Managers
                 var rounded = Math.Round(quantity, digits);
 
                 if (rounded != quantity)
-                    throw new RestException("BAD_REQUEST", $"Quantity for {ticker} has too many decimal places (maximum {digits}).", 500);
+                    throw new RestException("BAD_REQUEST", $"Quantity for {ticker} has too many decimal places (maximum {digits}).", 400);
 
                 from.Add(new TickerWeight(ticker, rounded));
             }
@@ -405,7 +405,7 @@ namespace CALLANIX.Managers
                 var rounded = Math.Round(quantity, digits);
 
                 if (rounded != quantity)
-                    throw new RestException("BAD_REQUEST", $"Quantity for {ticker} has too many decimal places (maximum {digits}).", 500);
+                    throw new RestException("BAD_REQUEST", $"Quantity for {ticker} has too many decimal places (maximum {digits}).", 400);
 
                 from.Add(new TickerWeight(ticker, rounded));
             }
@@ -1135,8 +1135,16 @@ namespace CALLANIX.Managers
                     {
                         ThreadPool.QueueUserWorkItem( context =>
                         {
-                            HandleRequest(context as HttpListenerContext);
-
+                            try
+                            {
+                                HandleRequest(context as HttpListenerContext);
+                            }
+                            catch
+                            {
+                                // The answer could not be written: the client has gone, or the
+                                // listener has already answered and closed the response.
+                                (context as HttpListenerContext).Response.Abort();
+                            }
                         }, Listener.GetContext());
                     }
                 }

@@ -30,7 +30,7 @@ namespace CALLANIX
                 }
                 else
                 {
-                    string[] pk_cols = Table.PrimaryKey.Select(x => x.Caption).ToArray();
+                    string[] pk_cols = Table.PrimaryKey.Select(x => x.ColumnName).ToArray();
 
                     foreach (DataRow row in Table.Rows)
                     {
@@ -42,12 +42,12 @@ namespace CALLANIX
                         {
                             gt_row = GridTable.NewRow();
                             foreach (DataColumn pk_column in Table.PrimaryKey)
-                                gt_row[pk_column.Caption] = row[pk_column.Caption];
+                                gt_row[pk_column.ColumnName] = row[pk_column.ColumnName];
                             GridTable.Rows.Add(gt_row);
                         }
                         
                         foreach (DataColumn column in Table.Columns)
-                            gt_row[column.Caption] = row[column.Caption];
+                            gt_row[column.ColumnName] = row[column.ColumnName];
                     }
                     // Walk backwards so removing a row does not shift the indexes still to be
                     // visited.

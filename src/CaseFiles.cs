@@ -5,6 +5,7 @@ namespace CALLANIX
     using System.ComponentModel;
     using System.Diagnostics;
     using System.IO;
+    using System.Linq;
     using System.Net;
     using System.Security;
     using System.Threading;
@@ -55,7 +56,9 @@ namespace CALLANIX
         #region Private Methods (7)
 
         private void InitUI() {
+            var removed = flowLayoutPanel1.Controls.Cast<Control>().ToArray();
             flowLayoutPanel1.Controls.Clear();
+            foreach(Control control in removed) control.Dispose();
             
             if(Game.State.HasCaseFiles) {
                 foreach(CaseFileParameter caseFileObj in Game.State.CaseFiles) {
@@ -119,6 +122,8 @@ namespace CALLANIX
                 CaseFileSaveDialog.DefaultExt = extension;
                 CaseFileSaveDialog.FileName = fileName;
                 if(CaseFileSaveDialog.ShowDialog() == DialogResult.OK) {
+                    // Kept for this download, since a second one may change the dialog's name.
+                    string path = CaseFileSaveDialog.FileName;
                     CaseFileDownloadProgress.Value = 0;
                     statusStrip1.Visible = true;
                     WebClient client = new WebClient();
@@ -137,7 +142,7 @@ namespace CALLANIX
                                 DialogHelper.ShowError(errorMessage, "Error");
                             }
                             else {
-                                Process.Start(CaseFileSaveDialog.FileName);
+                                Process.Start(path);
                             }
                             
                             statusStrip1.Visible = false;
@@ -146,7 +151,7 @@ namespace CALLANIX
                         client.Dispose();
                     };
 
-                    client.DownloadFileAsync(new Uri(uri), CaseFileSaveDialog.FileName);
+                    client.DownloadFileAsync(new Uri(uri), path);
                 }
             }
         }

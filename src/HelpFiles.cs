@@ -58,7 +58,9 @@ namespace CALLANIX
                 .ToArray();
             var sections = links.Select(f => f.Section).Distinct();
 
+            var removed = flowLayoutPanel1.Controls.Cast<Control>().Where(c => c != HeaderBlurb).ToArray();
             flowLayoutPanel1.Controls.Clear();
+            foreach (Control control in removed) control.Dispose();
             flowLayoutPanel1.Controls.Add(HeaderBlurb);
             foreach (var section in sections)
             {
@@ -133,6 +135,8 @@ namespace CALLANIX
 
                 if (CaseFileSaveDialog.ShowDialog() == DialogResult.OK)
                 {
+                    // Kept for this download, since a second one may change the dialog's name.
+                    string path = CaseFileSaveDialog.FileName;
                     CaseFileDownloadProgress.Value = 0;
 
                     statusStrip1.Visible = true;
@@ -157,14 +161,14 @@ namespace CALLANIX
                                     }
                                     else
                                     {
-                                        Process.Start(CaseFileSaveDialog.FileName);
+                                        Process.Start(path);
                                     }
                                     statusStrip1.Visible = false;
                                     CaseFileDownloadProgress.Value = 0;
                                 }));
                             client.Dispose();
                         };
-                    client.DownloadFileAsync(new Uri(url), CaseFileSaveDialog.FileName);
+                    client.DownloadFileAsync(new Uri(url), path);
                 }
             }
         }

@@ -210,22 +210,6 @@ namespace CALLANIX
                     }
                 }
 
-                TradersGrid.MouseClick += TradersGrid_RightClick;
-                TradersGrid.MouseDown += Grid_ColumnDoubleClick;
-
-                TradersGrid.LoadingRow += (sender, e) =>
-                {
-                    if (e.Row.RowType == Janus.Windows.GridEX.RowType.Record)
-                    {
-                        // Fines cells show amount and count, e.g. 1500 and 3 become "$1,500 / 3".
-                        // The fixed culture keeps the currency format independent of the machine's
-                        // locale.
-                        e.Row.Cells["Gross Fines"].Text = String.Format(new System.Globalization.CultureInfo("en-US"), "{0:C0} / {1}", e.Row.Cells["Gross Fines"].Value, e.Row.Cells["# Gross Fines"].Value);
-                        e.Row.Cells["Net Fines"].Text = String.Format(new System.Globalization.CultureInfo("en-US"), "{0:C0} / {1}", e.Row.Cells["Net Fines"].Value, e.Row.Cells["# Net Fines"].Value);
-                        e.Row.Cells["Risk Fines"].Text = String.Format(new System.Globalization.CultureInfo("en-US"), "{0:C0} / {1:0}", e.Row.Cells["Risk Fines"].Value, e.Row.Cells["Risk Fine Volume"].Value);
-                    }
-                };
-
                 ResizeColumns();
 
                 TimeSeriesChart.Format(false);
@@ -244,6 +228,23 @@ namespace CALLANIX
                 SetChartColumn(TradersGrid, ChartKey);
 
                 UpdateAction.Invoke();
+            };
+
+            // The grid stays across resets, so its handlers are added once.
+            TradersGrid.MouseClick += TradersGrid_RightClick;
+            TradersGrid.MouseDown += Grid_ColumnDoubleClick;
+
+            TradersGrid.LoadingRow += (sender, e) =>
+            {
+                if (e.Row.RowType == Janus.Windows.GridEX.RowType.Record)
+                {
+                    // Fines cells show amount and count, e.g. 1500 and 3 become "$1,500 / 3".
+                    // The fixed culture keeps the currency format independent of the machine's
+                    // locale.
+                    e.Row.Cells["Gross Fines"].Text = String.Format(new System.Globalization.CultureInfo("en-US"), "{0:C0} / {1}", e.Row.Cells["Gross Fines"].Value, e.Row.Cells["# Gross Fines"].Value);
+                    e.Row.Cells["Net Fines"].Text = String.Format(new System.Globalization.CultureInfo("en-US"), "{0:C0} / {1}", e.Row.Cells["Net Fines"].Value, e.Row.Cells["# Net Fines"].Value);
+                    e.Row.Cells["Risk Fines"].Text = String.Format(new System.Globalization.CultureInfo("en-US"), "{0:C0} / {1:0}", e.Row.Cells["Risk Fines"].Value, e.Row.Cells["Risk Fine Volume"].Value);
+                }
             };
 
             // Builds the table once now, then again on every game reset.
@@ -584,7 +585,7 @@ namespace CALLANIX
         private void showOnlyTopNToolStripMenuItem_Click(object sender, EventArgs e)
         {
             // Suggests 20 when no limit is set. 0 means show all.
-            var prompt = new ThemedPromptDialog("Filter Top N", "", new[] { new ThemedNumericUpDown() { Maximum = decimal.MaxValue, Minimum = 0, Value = (ChartLimit == 0 ? 20 :ChartLimit), DecimalPlaces = 0 } }, "N");
+            var prompt = new ThemedPromptDialog("Filter Top N", "", new[] { new ThemedNumericUpDown() { Maximum = int.MaxValue, Minimum = 0, Value = (ChartLimit == 0 ? 20 :ChartLimit), DecimalPlaces = 0 } }, "N");
             if (prompt.ShowDialog(ThreadHelper.MainThread) == DialogResult.OK)
             {
                 ChartLimit = Convert.ToInt32(prompt.GetValue<decimal>(0));

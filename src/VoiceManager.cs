@@ -368,7 +368,7 @@ namespace CALLANIX
                 }
                 if (Connection == null)
                 {
-                    Connection = TSC.Library.SpawnNewConnection();
+                    var connection = Connection = TSC.Library.SpawnNewConnection();
                     Connection.StatusChanged += Connection_StatusChanged;
                     // Passing null for both devices makes the open helpers pick the current
                     // default communication devices.
@@ -381,15 +381,16 @@ namespace CALLANIX
                         .ContinueWith(task =>
                         {
                             // This runs even if the connection attempt failed, so Self is read in
-                            // both cases. The microphone starts muted and is unmuted only by a
-                            // later channel move.
-                            ID = Connection.Self.ID;
-                            Connection.Self.InputMuted = true;
+                            // both cases. It reads the connection it started, which StopService
+                            // may have let go of meanwhile. The microphone starts muted and is
+                            // unmuted only by a later channel move.
+                            ID = connection.Self.ID;
+                            connection.Self.InputMuted = true;
                             if (!task.IsFaulted)
                             {
                                 // Whispers are allowed from the client with ID 1 once the
                                 // connection succeeds.
-                                Connection.AllowWhispersFrom(Connection.AllClients.First(x => x.ID == 1));
+                                connection.AllowWhispersFrom(connection.AllClients.First(x => x.ID == 1));
                             }
                         });
                     Connection.ClientMoved += (client, channel, newChannel, visibility, invoker, message) =>
@@ -415,7 +416,11 @@ namespace CALLANIX
                     };
                 }
             }
-            catch { }
+            catch
+            {
+                // A connection that failed to start is let go of, so the next start spawns anew.
+                StopService();
+            }
         }
         /// <summary>
         /// Local call state is cleared before the connection stops, so the ring loop ends.

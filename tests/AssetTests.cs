@@ -65,7 +65,7 @@ namespace CALLANIX.Tests
                 Assert.True(TestCase.WaitFor(() => Position("CRZY") == 9m));
                 Assert.Null((int?)Call("GET", "leases/" + id)["convert_finish_tick"]);
 
-                Call("POST", "leases?ticker=ETF-CT&from1=CRZY&quantity1=1.5&from2=TAME&quantity2=1.5", 500);
+                Call("POST", "leases?ticker=ETF-CT&from1=CRZY&quantity1=1.5&from2=TAME&quantity2=1.5", 400);
                 Call("POST", "leases?ticker=ETF-CT&from1=CRZY&quantity1=50&from2=TAME&quantity2=50", 500);
 
                 Call("DELETE", "leases/" + id);

@@ -33,8 +33,9 @@ namespace CALLANIX.Managers
 
         public void Refill(DateTime now)
         {
-            // The first refill only starts the clock and adds no tokens.
-            if (LastUpdate == default(DateTime))
+            // The first refill, or one after the clock moved back, only starts the clock and adds
+            // no tokens.
+            if (LastUpdate == default(DateTime) || now < LastUpdate)
                 LastUpdate = now;
             // Only whole refill intervals count. At 5 per second (200 ms) with 450 ms elapsed, 2
             // tokens are added and LastUpdate moves forward 400 ms, so the remaining 50 ms carries

@@ -477,7 +477,9 @@ namespace CALLANIX
             lock (Game.State)
             {
                 var visibletraders = new HashSet<string>(ConnectedTradersManager.ConnectedTradingClients);
-                var traders = IsShowConnectedTradersOnly ? Game.State.AssessorTraders.Where(trader => visibletraders.Contains(trader.TraderID)) : Game.State.AssessorTraders;
+                // There are no traders before the first assessor update.
+                var all = Game.State.AssessorTraders ?? new List<AssessorTrader>();
+                var traders = IsShowConnectedTradersOnly ? all.Where(trader => visibletraders.Contains(trader.TraderID)) : all;
                 // The top N is taken over traders by P&L and then reduced to distinct group IDs.
                 // When several top traders share a group, fewer than N lines appear.
                 foreach (var id in new HashSet<string>((ChartLimit > 0 ? traders.OrderByDescending(trader => trader.PNL).Take(ChartLimit) : traders).Select(trader => trader.TraderGroupID)))

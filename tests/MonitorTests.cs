@@ -54,7 +54,8 @@ namespace CALLANIX.Tests
         }
 
         /// <summary>
-        /// An assessor's monitor after one push: three traders, each in a group of its own.
+        /// An assessor's monitor after one push (none without values): three traders, each in a
+        /// group of its own.
         /// </summary>
         static MonitorTradersAndPositions Open(params double[] pnls)
         {
@@ -71,6 +72,8 @@ namespace CALLANIX.Tests
             ThreadHelper.MainThread = monitor;
             monitor.Show();
             ConnectedTradersManager.Reset(new[] { "O'Neil" });
+            if (pnls.Length == 0)
+                return monitor;
 
             string[] ids = { "ANN", "O'Neil", "BOB" };
             new ClientServiceCallback().UpdateAssessor(
@@ -176,6 +179,16 @@ namespace CALLANIX.Tests
                 var series = Field<ThemedChart>(monitor, "TimeSeriesChart").Series;
                 Assert.Equal(3, series.Count);
                 Assert.Equal(new[] { 0.0, 450.0, 900.0 }, series["GBOB"].Points.Select(p => p.YValues[0]));
+            }
+        }
+
+        [Fact]
+        public void ChartingBeforeTheFirstPushDrawsNoLines()
+        {
+            var monitor = Open();
+            {
+                Call(monitor, "SetChartColumn", Field<GridEX>(monitor, "TradersGrid"), "P&L");
+                Assert.Empty(Field<ThemedChart>(monitor, "TimeSeriesChart").Series);
             }
         }
 

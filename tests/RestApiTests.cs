@@ -103,7 +103,19 @@ namespace CALLANIX.Tests
         {
             using (Start())
             {
-                int resting = (int)Post("orders?ticker=CRZY&type=LIMIT&quantity=10&action=BUY&price=20")["order_id"];
+                // On a machine whose regional format groups thousands with a point.
+                System.Globalization.CultureInfo.DefaultThreadCurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                JToken order;
+                try
+                {
+                    order = Post("orders?ticker=CRZY&type=LIMIT&quantity=10&action=BUY&price=20.5");
+                }
+                finally
+                {
+                    System.Globalization.CultureInfo.DefaultThreadCurrentCulture = null;
+                }
+                Assert.Equal(20.5m, (decimal)order["price"]);
+                int resting = (int)order["order_id"];
                 Assert.Equal("OPEN", (string)Get("orders/" + resting)["status"]);
                 Assert.Equal(new[] { resting }, Get("orders").Select(o => (int)o["order_id"]));
 

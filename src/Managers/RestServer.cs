@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -322,7 +323,7 @@ namespace CALLANIX.Managers
 
             for (int i = 1; context.Request.QueryString["from" + i] != null && context.Request.QueryString["quantity" + i] != null; i++) {
                 var ticker =  context.Request.QueryString["from" + i];
-                var quantity = Convert.ToDecimal(context.Request.QueryString["quantity" + i]);
+                var quantity = Convert.ToDecimal(context.Request.QueryString["quantity" + i], CultureInfo.InvariantCulture);
 
                 ValidateTicker(ticker);
 
@@ -394,7 +395,7 @@ namespace CALLANIX.Managers
 
             for (int i = 1; context.Request.QueryString["from" + i] != null && context.Request.QueryString["quantity" + i] != null; i++) {
                 var ticker =  context.Request.QueryString["from" + i];
-                var quantity = Convert.ToDecimal(context.Request.QueryString["quantity" + i]);
+                var quantity = Convert.ToDecimal(context.Request.QueryString["quantity" + i], CultureInfo.InvariantCulture);
 
                 ValidateTicker(ticker);
 
@@ -707,7 +708,8 @@ namespace CALLANIX.Managers
 
             ValidateTicker(queryticker);
 
-            var quantity = decimal.Parse(quant);
+            // Query numbers are read alike whatever the machine's regional format.
+            var quantity = decimal.Parse(quant, CultureInfo.InvariantCulture);
             var ordertype = default(OrderType);
             var price = default(decimal?);
 
@@ -718,7 +720,7 @@ namespace CALLANIX.Managers
                 break;
             case "LIMIT":
                 ordertype = OrderType.LIMIT;
-                price = decimal.Parse(pricee);
+                price = decimal.Parse(pricee, CultureInfo.InvariantCulture);
                 break;
             default:
                 throw new RestException("BAD_REQUEST", $"Invalid order type {type}.", 400);
@@ -953,7 +955,7 @@ namespace CALLANIX.Managers
 
             if (!isbidfixed)
             {
-                var price = decimal.Parse(context.Request.QueryString.Get("price"));
+                var price = decimal.Parse(context.Request.QueryString.Get("price"), CultureInfo.InvariantCulture);
                 TenderManager.BidOnTender(id, true, price);
             }
             else

@@ -200,27 +200,27 @@ namespace CALLANIX
         }
 
         /// <summary>
-        /// c1 serves for both the up price and the up highlight background, and c2 for both down
-        /// roles. Changing one of them recolours both uses together.
+        /// upColor serves for both the up price and the up highlight background, and downColor for
+        /// both down roles. Changing one of them recolours both uses together.
         /// </summary>
         public static void SetProtanopiaColorScheme()
         {
-            Color c1 = Color.FromArgb(0x08, 0x36, 0x9B);
-            Color c2 = Color.FromArgb(0x8b, 0x73, 0x00);
+            Color upColor = Color.FromArgb(0x08, 0x36, 0x9B);
+            Color downColor = Color.FromArgb(0x8b, 0x73, 0x00);
 
-            // IsHighContrast is true here as well, so price cells use the solid c1 and c2
-            // backgrounds with white text rather than coloured text alone.
+            // IsHighContrast is true here as well, so price cells use the solid upColor and
+            // downColor backgrounds with white text rather than coloured text alone.
             CurrentColorScheme = new ColorScheme()
             {
                 Type = ColorSchemeType.PROTANOPIA_LIGHT,
 
-                PriceUp = c1,
-                PriceDown = c2,
+                PriceUp = upColor,
+                PriceDown = downColor,
 
                 HighlightUpForeground = Color.White,
-                HighlightUpBackground = c1,
+                HighlightUpBackground = upColor,
                 HighlightDownForeground = Color.White,
-                HighlightDownBackground = c2,
+                HighlightDownBackground = downColor,
 
                 HighlightAlertForeground = Color.Black,
                 HighlightAlertBackground = Color.FromArgb(0xFF, 0xDC, 0x14),

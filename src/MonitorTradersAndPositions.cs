@@ -281,13 +281,12 @@ namespace CALLANIX
                         // A single "&" would be read as a menu mnemonic, so it is doubled to show
                         // P&L literally.
                         var item = new TraderToolStripMenuItem(col.Caption.Replace("&", "&&"));
-                        var _col = col;
                         item.CheckOnClick = true;
                         item.Checked = col.Visible;
                         // Each item toggles the column it was created for.
                         item.CheckedChanged += (i, ee) =>
                         {
-                            _col.Visible = item.Checked;
+                            col.Visible = item.Checked;
                             ResizeColumns();
                         };
                         ColumnShowHideContextMenu.Items.Add(item);

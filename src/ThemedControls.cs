@@ -90,14 +90,14 @@ namespace CALLANIX
                     this.BackColor = ClientSettingsManager.CurrentColorScheme.ControlBackground;
                     break;
                 case ThemedLabelType.HIGHLIGHT_UP:
-                    var c1 = ClientSettingsManager.CurrentColorScheme.PriceUpCell;
-                    this.ForeColor = c1.ForeColor;
-                    this.BackColor = c1.BackColor;
+                    var upCell = ClientSettingsManager.CurrentColorScheme.PriceUpCell;
+                    this.ForeColor = upCell.ForeColor;
+                    this.BackColor = upCell.BackColor;
                     break;
                 case ThemedLabelType.HIGHLIGHT_DOWN:
-                    var c2 = ClientSettingsManager.CurrentColorScheme.PriceDownCell;
-                    this.ForeColor = c2.ForeColor;
-                    this.BackColor = c2.BackColor;
+                    var downCell = ClientSettingsManager.CurrentColorScheme.PriceDownCell;
+                    this.ForeColor = downCell.ForeColor;
+                    this.BackColor = downCell.BackColor;
                     break;
                 default:
                     // Unknown types leave the colours as they are.

@@ -226,13 +226,12 @@ namespace CALLANIX
 
             // Call-end sounds and events fire before call-connect ones, so when one party is
             // swapped for another in the same update the disconnected sound plays before the
-            // connected sound. Despite its name, this array holds traders that have left the call.
-            var addedCallers = connectedWithOld.Except(connectedWithNew).ToArray();
-            if (addedCallers.Length != 0) CallDisconnected(addedCallers);
+            // connected sound.
+            var leftCallers = connectedWithOld.Except(connectedWithNew).ToArray();
+            if (leftCallers.Length != 0) CallDisconnected(leftCallers);
 
-            // Despite its name, this array holds traders that have newly joined the call.
-            var removedCallers = connectedWithNew.Except(connectedWithOld).ToArray();
-            if (removedCallers.Length != 0) CallConnected(removedCallers);
+            var joinedCallers = connectedWithNew.Except(connectedWithOld).ToArray();
+            if (joinedCallers.Length != 0) CallConnected(joinedCallers);
             // The call-waiting tone plays only while already on a call; when idle, the looping
             // ring from UpdateSoundState is used instead.
             if (IsConnected())
@@ -282,13 +281,13 @@ namespace CALLANIX
         /// Only one row is expected to have AutoEavesdrop set at a time; StartEavesdropping clears
         /// the previous one to keep this true.
         /// </summary>
-        public static string GetEavesdroppigngOn() => State.Select("AutoEavesdrop=TRUE").FirstOrDefault()?.Field<string>("TraderID");
+        public static string GetEavesdroppingOn() => State.Select("AutoEavesdrop=TRUE").FirstOrDefault()?.Field<string>("TraderID");
         public static void StartEavesdropping(string traderid)
         {
             var row = State.Rows.Find(traderid);
             if (row != null)
             {
-                var oldsub = GetEavesdroppigngOn();
+                var oldsub = GetEavesdroppingOn();
                 // The service call is skipped when the old target is cleared, because the
                 // following SetEavesdropping(true, traderid) replaces the target on the service
                 // side.
@@ -596,22 +595,22 @@ namespace CALLANIX
                 };
             }
         }
-        public static TSC.ISoundDevice RobustOpenCaptureDevice(this TSC.Connection connection, TSC.ISoundDevice capture, PreprocessorSettings preprecessor = null)
+        public static TSC.ISoundDevice RobustOpenCaptureDevice(this TSC.Connection connection, TSC.ISoundDevice capture, PreprocessorSettings preprocessor = null)
         {
             // The default settings turn off voice activation and turn on echo cancelling. Every
             // other preprocessor value is left as it is.
-            if (preprecessor == null) preprecessor = new PreprocessorSettings() { Vad = false, EchoCanceling = true };
+            if (preprocessor == null) preprocessor = new PreprocessorSettings() { Vad = false, EchoCanceling = true };
             try
             {
                 if (capture == null) capture = VoiceManager.GetDefaultTeamSpeakCaptureDevice();
                 connection.OpenCapture(capture);
-                SetPreprocessor(connection.Preprocessor, preprecessor);
+                SetPreprocessor(connection.Preprocessor, preprocessor);
                 return connection.CaptureDevice;
             }
             catch (TS.TeamSpeakException)
             {
                 connection.OpenCapture(null);
-                SetPreprocessor(connection.Preprocessor, preprecessor);
+                SetPreprocessor(connection.Preprocessor, preprocessor);
                 return connection.CaptureDevice;
             }
         }

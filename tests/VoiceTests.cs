@@ -100,7 +100,7 @@ namespace CALLANIX.Tests
             {
                 VoiceManager.StartEavesdropping("T2");
                 Assert.True(TestCase.WaitFor(() => events.Told.Contains("eavesdropping T2")));
-                Assert.Equal("T2", VoiceManager.GetEavesdroppigngOn());
+                Assert.Equal("T2", VoiceManager.GetEavesdroppingOn());
 
                 VoiceManager.StopEavesdropping("T2");
                 Assert.True(TestCase.WaitFor(() => events.Told.Contains("eavesdropping ended T2")));

@@ -219,11 +219,11 @@ namespace CALLANIX.Managers
                     QueueId = 1;
                     GlobalBucket = new TokenBucket(Game.State.General.APIOrdersPerSecond);
                     NamedQueues.Clear();
-                    foreach (var char_security in Game.State.Securities)
+                    foreach (var kv in Game.State.Securities)
                     {
                         // A per-security limit of zero or less falls back to the general limit.
-                        var orderspersecond = char_security.Value.Parameters.APIOrdersPerSecond > 0 ? char_security.Value.Parameters.APIOrdersPerSecond : Game.State.General.APIOrdersPerSecond;
-                        NamedQueues.Add(char_security.Key, new ThrottledQueue(GlobalBucket, orderspersecond));
+                        var orderspersecond = kv.Value.Parameters.APIOrdersPerSecond > 0 ? kv.Value.Parameters.APIOrdersPerSecond : Game.State.General.APIOrdersPerSecond;
+                        NamedQueues.Add(kv.Key, new ThrottledQueue(GlobalBucket, orderspersecond));
                     }
                     var now = DateTime.Now;
                     foreach (var pair in NamedQueues)
@@ -257,14 +257,14 @@ namespace CALLANIX.Managers
                 lock (SyncRoot)
                 {
                     GlobalBucket.UpdateEventsPerSecond(Game.State.General.APIOrdersPerSecond);
-                    foreach (var char_security in Game.State.Securities)
+                    foreach (var kv in Game.State.Securities)
                     {
-                        if (NamedQueues.ContainsKey(char_security.Key))
+                        if (NamedQueues.ContainsKey(kv.Key))
                         {
-                            var orderspersecond = char_security.Value.Parameters.APIOrdersPerSecond > 0 ? char_security.Value.Parameters.APIOrdersPerSecond : Game.State.General.APIOrdersPerSecond;
+                            var orderspersecond = kv.Value.Parameters.APIOrdersPerSecond > 0 ? kv.Value.Parameters.APIOrdersPerSecond : Game.State.General.APIOrdersPerSecond;
                             // This updates the last bucket, which is the per-security one. The
                             // shared global bucket was already updated above.
-                            NamedQueues[char_security.Key].Bucket.Buckets[NamedQueues[char_security.Key].Bucket.Buckets.Count - 1].UpdateEventsPerSecond(orderspersecond);
+                            NamedQueues[kv.Key].Bucket.Buckets[NamedQueues[kv.Key].Bucket.Buckets.Count - 1].UpdateEventsPerSecond(orderspersecond);
                         }
                     }
                 }

@@ -701,15 +701,15 @@ namespace CALLANIX.Managers
             var queryticker = context.Request.QueryString.Get("ticker");
             var type = context.Request.QueryString.Get("type");
             var action = context.Request.QueryString.Get("action");
-            var quant = context.Request.QueryString.Get("quantity");
-            var pricee = context.Request.QueryString.Get("price");
+            var queryquantity = context.Request.QueryString.Get("quantity");
+            var queryprice = context.Request.QueryString.Get("price");
 
             var dryrun = context.Request.QueryString.Get("dry_run") == "1";
 
             ValidateTicker(queryticker);
 
             // Query numbers are read alike whatever the machine's regional format.
-            var quantity = decimal.Parse(quant, CultureInfo.InvariantCulture);
+            var quantity = decimal.Parse(queryquantity, CultureInfo.InvariantCulture);
             var ordertype = default(OrderType);
             var price = default(decimal?);
 
@@ -720,7 +720,7 @@ namespace CALLANIX.Managers
                 break;
             case "LIMIT":
                 ordertype = OrderType.LIMIT;
-                price = decimal.Parse(pricee, CultureInfo.InvariantCulture);
+                price = decimal.Parse(queryprice, CultureInfo.InvariantCulture);
                 break;
             default:
                 throw new RestException("BAD_REQUEST", $"Invalid order type {type}.", 400);
@@ -813,9 +813,9 @@ namespace CALLANIX.Managers
             {
                 var tickerids = new Dictionary<string, List<int>>();
 
-                foreach (var temp in context.Request.QueryString["ids"].Split(new char[] { ',' }))
+                foreach (var id in context.Request.QueryString["ids"].Split(new char[] { ',' }))
                 {
-                    var row = Game.State.OrderTable.Rows.Find(int.Parse(temp));
+                    var row = Game.State.OrderTable.Rows.Find(int.Parse(id));
 
                     if (row != null)
                     {

@@ -170,7 +170,7 @@ namespace CALLANIX
                     try {
                         string saveFileName = CaseFileSaveDialog.FileName;
 
-                        byte[] bytes = ServiceManager.Execute<byte[]>((xx) => {
+                        byte[] bytes = ServiceManager.Execute((xx) => {
                             return xx.GetCustomCaseFile(index);
                         });
                         File.WriteAllBytes(saveFileName, bytes);
@@ -202,7 +202,7 @@ namespace CALLANIX
                     try {
                         string saveFileName = CaseFileSaveDialog.FileName;
 
-                        byte[] bytes = ServiceManager.Execute<byte[]>((xx) => {
+                        byte[] bytes = ServiceManager.Execute((xx) => {
                             return xx.GetAdHocCaseFile(index);
                         });
                         File.WriteAllBytes(saveFileName, bytes);

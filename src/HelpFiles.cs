@@ -143,12 +143,12 @@ namespace CALLANIX
                     WebClient client = new WebClient();
                     client.DownloadProgressChanged +=
                         (s, ee) => ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread,
-                            (Action)(() => { CaseFileDownloadProgress.Value = ee.ProgressPercentage; }));
+                            () => { CaseFileDownloadProgress.Value = ee.ProgressPercentage; });
                     client.DownloadFileCompleted +=
                         (s, ee) =>
                         {
                             ThreadHelper.BeginInvokeIfRequired(ThreadHelper.MainThread,
-                            (Action)(() =>
+                            () =>
                                 {
                                     if (ee.Error != null)
                                     {
@@ -165,7 +165,7 @@ namespace CALLANIX
                                     }
                                     statusStrip1.Visible = false;
                                     CaseFileDownloadProgress.Value = 0;
-                                }));
+                                });
                             client.Dispose();
                         };
                     client.DownloadFileAsync(new Uri(url), path);

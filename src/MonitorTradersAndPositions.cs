@@ -218,7 +218,7 @@ namespace CALLANIX
                 TimeSeriesChart.AddThemedChartArea("Default", true);
                 TimeSeriesChart.ChartAreas["Default"].AxisY.Title = "P&L";
                 TimeSeriesChart.ChartAreas["Default"].AxisY.TitleFont = new Font("Tahoma", 8.25f, FontStyle.Bold);
-                TimeSeriesChart.Legends.Add(new System.Windows.Forms.DataVisualization.Charting.Legend("Default") { IsDockedInsideChartArea = true });
+                TimeSeriesChart.Legends.Add(new Legend("Default") { IsDockedInsideChartArea = true });
 
                 MainChart.ClientSettingsManager_SettingsUpdated();
                 TimeSeriesChart.ClientSettingsManager_SettingsUpdated();

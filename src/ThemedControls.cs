@@ -475,7 +475,7 @@ namespace CALLANIX
             {
                 SeriesChartType type = s.ChartType;
 
-                ThemedChart.ThemedSeriesSettings settings = (s.Tag as ThemedChart.ThemedSeriesSettings);
+                ThemedSeriesSettings settings = (s.Tag as ThemedSeriesSettings);
                 // Series tagged with a themed colour keep their theme colour. Only PRIMARY sets a
                 // colour here, and other non-NONE values leave the series colour as it is.
                 if (settings != null && settings.ThemedColor != ThemedChartSeriesColor.NONE)
@@ -527,25 +527,24 @@ namespace CALLANIX
             this.AddChartArea(areaname, zoomable);
             // Reapplies the theme so the new area's axes and background match the current scheme.
             ClientSettingsManager_SettingsUpdated();
-            return this.ChartAreas.Last<ChartArea>();
+            return this.ChartAreas.Last();
         }
 
-        public Series AddThemedSeries(string seriesname, string chartarea, System.Windows.Forms.DataVisualization.Charting.SeriesChartType seriestype, ThemedChartSeriesColor color = ThemedChartSeriesColor.NONE)
+        public Series AddThemedSeries(string seriesname, string chartarea, SeriesChartType seriestype, ThemedChartSeriesColor color = ThemedChartSeriesColor.NONE)
         {
             // The colour is chosen from the colours already used by palette-coloured series,
             // before the new series is added, so the new series is not counted against itself.
-            Color seriesColor = PaletteColors.GetNextPaletteColor(ColorableSeries.Select<Series, Color>(s => s.Color).ToArray<Color>());
+            Color seriesColor = PaletteColors.GetNextPaletteColor(ColorableSeries.Select(s => s.Color).ToArray());
             this.AddSeries(seriesname, chartarea, seriestype);
 
             Series series = this.Series.Last();
             // The tag records the themed colour so later scheme changes and ColorableSeries can
             // tell themed series apart from palette-coloured ones.
-            series.Tag = new ThemedChart.ThemedSeriesSettings { ThemedColor = color };
-            ThemedChart.ThemedSeriesSettings settings = (series.Tag as ThemedChart.ThemedSeriesSettings);
+            series.Tag = new ThemedSeriesSettings { ThemedColor = color };
 
-            if (settings != null && settings.ThemedColor != ThemedChartSeriesColor.NONE)
+            if (color != ThemedChartSeriesColor.NONE)
             {
-                if (settings.ThemedColor == ThemedChartSeriesColor.PRIMARY)
+                if (color == ThemedChartSeriesColor.PRIMARY)
                 {
                     series.Color = ClientSettingsManager.CurrentColorScheme.ControlForeground;
                 }
@@ -574,17 +573,17 @@ namespace CALLANIX
         {
             get
             {
-                return this.Series.Where<Series>(delegate(Series s)
+                return this.Series.Where(delegate(Series s)
                 {
                     if (s.ChartType != SeriesChartType.Candlestick && s.ChartType != SeriesChartType.Stock)
                     {
-                        ThemedChart.ThemedSeriesSettings settings = (s.Tag as ThemedChart.ThemedSeriesSettings);
+                        ThemedSeriesSettings settings = (s.Tag as ThemedSeriesSettings);
                         return settings == null || settings.ThemedColor == ThemedChartSeriesColor.NONE;
                     }
 
                     return false;
 
-                }).ToArray<Series>();
+                }).ToArray();
             }
         }
 
@@ -821,7 +820,7 @@ namespace CALLANIX
                         // example, Value 25, Maximum 100 and a 202-pixel bar give 0.25 * 200 = 50
                         // pixels. The one-pixel inset on each side keeps the border drawn by
                         // DrawHorizontalBar visible.
-                        g.FillRectangle(foreground, 1, 1, (int)Math.Round((float)Value / (float)Maximum * (rect.Width - 2)), rect.Height - 2);
+                        g.FillRectangle(foreground, 1, 1, (int)Math.Round((float)Value / Maximum * (rect.Width - 2)), rect.Height - 2);
                     }
                 }
             }
@@ -886,7 +885,7 @@ namespace CALLANIX
                 // Overflowed items take no room on the strip itself, so they are left out of both
                 // the fixed width and the spring count.
                 if (item.IsOnOverflow) continue;
-                if (!(item is CALLANIX.ToolStripSpringComboBox))
+                if (!(item is ToolStripSpringComboBox))
                 {
                     width -= item.Width + item.Margin.Horizontal;
                 }

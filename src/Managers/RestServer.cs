@@ -83,7 +83,7 @@ namespace CALLANIX.Managers
 
         private void ValidateTicker(string ticker)
         {
-            if (string.IsNullOrEmpty(ticker) || !Game.State.Securities.ContainsKey(ticker) || !Game.State.Securities.Keys.Any(k => (k == ticker)))
+            if (string.IsNullOrEmpty(ticker) || !Game.State.Securities.ContainsKey(ticker))
                 throw new RestException("BAD_REQUEST", $"Invalid ticker {ticker}.", 400);
         }
 
@@ -342,9 +342,9 @@ namespace CALLANIX.Managers
             var result = default(AssetUpdateMessage);
 
             if (from.Count > 0 || assettype == AssetType.ETF) {
-                result = ServiceManager.Execute((IClientService p) => p.UseAsset2(queryticker, from.ToArray()));
+                result = ServiceManager.Execute(p => p.UseAsset2(queryticker, from.ToArray()));
             } else {
-                result = ServiceManager.Execute((IClientService p) => p.LeaseAsset2(queryticker));
+                result = ServiceManager.Execute(p => p.LeaseAsset2(queryticker));
             }
 
             return new
@@ -740,7 +740,7 @@ namespace CALLANIX.Managers
             if (dryrun)
             {
                 if (ordertype != OrderType.MARKET)
-                    throw new RestException("BAD_REQUEST", $"Only MARKET type orders can be submitted with the dry_run parameter.", 400);
+                    throw new RestException("BAD_REQUEST", "Only MARKET type orders can be submitted with the dry_run parameter.", 400);
 
                 var vwap = MarketOrderVWAP((quantity > decimal.Zero) ? Game.State.Securities[queryticker].AskView : Game.State.Securities[queryticker].BidView, Math.Abs(quantity));
 
@@ -763,9 +763,9 @@ namespace CALLANIX.Managers
 
             if (!RateLimitManager.TryConsume(queryticker, out var wait, out var hasbacklog)) {
                 if (hasbacklog) {
-                    throw new RestThrottledException($@"There are queued items. This means that the Excel API is running concurrently and requests must wait until the queue is cleared.", Convert.ToInt32(Math.Ceiling(wait.TotalMilliseconds)));
+                    throw new RestThrottledException("There are queued items. This means that the Excel API is running concurrently and requests must wait until the queue is cleared.", Convert.ToInt32(Math.Ceiling(wait.TotalMilliseconds)));
                 } else {
-                    throw new RestThrottledException($@"Rate limit of {RateLimitManager.GetOrdersPerSecond(queryticker)} commands/second exceeded for {queryticker}.", Convert.ToInt32(Math.Ceiling(wait.TotalMilliseconds)));
+                    throw new RestThrottledException($"Rate limit of {RateLimitManager.GetOrdersPerSecond(queryticker)} commands/second exceeded for {queryticker}.", Convert.ToInt32(Math.Ceiling(wait.TotalMilliseconds)));
                 }
             }
 
@@ -832,7 +832,7 @@ namespace CALLANIX.Managers
             }
             else if (!string.IsNullOrEmpty(context.Request.QueryString["ticker"]))
             {
-                var ticker = (string)context.Request.QueryString["ticker"];
+                var ticker = context.Request.QueryString["ticker"];
 
                 ValidateTicker(ticker);
 
@@ -851,7 +851,7 @@ namespace CALLANIX.Managers
             else if (!string.IsNullOrEmpty(context.Request.QueryString["query"]))
             {
                 var tickerids = new Dictionary<string, List<int>>();
-                var query = (string)context.Request.QueryString["query"];
+                var query = context.Request.QueryString["query"];
 
                 var basefilter = Game.State.OpenOrderView.RowFilter;
                 var view = new DataView(Game.State.OpenOrderView.Table, basefilter, "", Game.State.OpenOrderView.RowStateFilter);
@@ -874,7 +874,7 @@ namespace CALLANIX.Managers
             }
             else
             {
-                throw new RestException("BAD_REQUEST", $"Specify a query parameter.", 400);
+                throw new RestException("BAD_REQUEST", "Specify a query parameter.", 400);
             }
 
             return new { cancelled = cancelled };
